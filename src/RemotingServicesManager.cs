@@ -269,16 +269,26 @@ namespace BrariVan.Tool.RemotingServicesManager
 
                 // Replaces any entry from an earlier start under the same name so Add cannot throw
                 // on a duplicate key.
-                if (RemotedServices.ContainsKey(ServiceName))
+                // Locked so a stop cannot enumerate the services while this one is added and
+                // started.
+                lock (RemotedServices)
                 {
-                    RemotedServices.Remove(ServiceName);
-                }
+                    if (RemotedServices.ContainsKey(ServiceName))
+                    {
+                        RemotedServices.Remove(ServiceName);
+                    }
 
-                RemotedServices.Add(ServiceName, rs);
-                rs.Start();
+                    RemotedServices.Add(ServiceName, rs);
+                    rs.Start();
+                }
 
                 _serviceStatus.currentState = (int)State.SERVICE_RUNNING; // 4
                 SetServiceStatus(handle, ref _serviceStatus);
+            }
+            catch (ThreadAbortException)
+            {
+                // A stop aborts the worker while it is still starting; that is no failure, so the
+                // process is not ended.
             }
             catch (System.Exception x)
             {
@@ -322,31 +332,34 @@ namespace BrariVan.Tool.RemotingServicesManager
             RequestAdditionalTime(AdditionalTimeRequestMillis);
             try
             {
-                foreach (string ctype in RemotedServices.Keys)
+                ExitCode = Success;
+                // Locked so the worker cannot add or start a service while they are stopped.
+                lock (RemotedServices)
                 {
-                    try
+                    foreach (string ctype in RemotedServices.Keys)
                     {
-                        IRemoteServer rs = RemotedServices[ctype];
-                        if (rs != null)
+                        try
                         {
-                            rs.Stop();
+                            IRemoteServer rs = RemotedServices[ctype];
+                            if (rs != null)
+                            {
+                                rs.Stop();
+                            }
+                        }
+                        catch (System.Exception x)
+                        {
+                            ConfigurationLog.Error(new RemotingServicesManagerException(x, RemotingServicesManagerErrorCode.StoppingRemotedServicesThreadError, string.Format("Threading error stopping {0} Windows Service", ctype)));
+                            // Kept as the exit code: a component that fails to stop is reported.
+                            ExitCode = Failure;
                         }
                     }
-                    catch (System.Exception x)
+                    if (ServiceThread != null)
                     {
-                        ConfigurationLog.Error(new RemotingServicesManagerException(x, RemotingServicesManagerErrorCode.StoppingRemotedServicesThreadError, string.Format("Threading error stopping {0} Windows Service", ctype)));
-                        // This failure code is later overwritten by the Success set after the
-                        // loop.
-                        ExitCode = Failure;
+                        // Aborts the worker even if it is still waiting for the database.
+                        ServiceThread.Abort();
+                        ServiceThread = null;
                     }
                 }
-                if (ServiceThread != null)
-                {
-                    // Aborts the worker even if it is still waiting for the database.
-                    ServiceThread.Abort();
-                    ServiceThread = null;
-                }
-                ExitCode = Success;
             }
             catch (System.Exception x)
             {

@@ -74,7 +74,7 @@ namespace BrariVan.Tool.RemotingServicesManager
                     }
                     // Only the first child element is read as the service list. Each non-comment
                     // child maps its element name to its serverClass attribute.
-                    foreach (XmlNode node in section.FirstChild.ChildNodes)
+                    foreach (XmlNode node in section.SelectSingleNode("*").ChildNodes)
                     {
                         // Add throws on a duplicate element name, so two entries with the same
                         // name fail the whole section.

@@ -24,7 +24,10 @@ namespace BrariVan.Tool.RemotingServicesManager.Tests
             // As the configuration system does: the handler registered in configSections reads the section.
             string handlerType = config.SelectSingleNode("configuration/configSections/section[@name='remotingServicesManager']/@type").Value;
             IConfigurationSectionHandler handler = (IConfigurationSectionHandler)Activator.CreateInstance(Type.GetType(handlerType, true), true);
-            RemotingServicesManagerConfiguration section = (RemotingServicesManagerConfiguration)handler.Create(null, null, config.SelectSingleNode("configuration/remotingServicesManager"));
+            XmlNode sectionNode = config.SelectSingleNode("configuration/remotingServicesManager");
+            // A comment before the service list is no service list.
+            sectionNode.PrependChild(config.CreateComment(" The hosted components "));
+            RemotingServicesManagerConfiguration section = (RemotingServicesManagerConfiguration)handler.Create(null, null, sectionNode);
 
             Assert.Equal("BrariVanConfiguration", section.ServiceName);
             Assert.Equal("BrariVan! Configuration Service", section.DisplayName);
