@@ -82,7 +82,7 @@ namespace BrariVan.Tool.RemotingServicesManager
 
         private RemotedServicesDictionary RemotedServices
         {
-            get { return _managedServices; }
+            get { return _remotedServices; }
         }
 
         private Thread ServiceThread
@@ -201,14 +201,14 @@ namespace BrariVan.Tool.RemotingServicesManager
 
                 RampComponentConfiguration.RemoteServiceName = this.ServiceName;
                 
-                string runningInClassName = ConfigurationManager.AppSettings["RemotingServiceClass"];
+                string serviceClassName = ConfigurationManager.AppSettings["RemotingServiceClass"];
 
                 // RemotingServiceClass must be a type name that Type.GetType can resolve,
                 // assembly-qualified unless the type is in this assembly or mscorlib.
-                Type t = Type.GetType(runningInClassName);
+                Type t = Type.GetType(serviceClassName);
                 if (t == null)
                 {
-                    errMessage = String.Format("Could not load type: {0}", runningInClassName);
+                    errMessage = String.Format("Could not load type: {0}", serviceClassName);
                     throw new RemotingServicesManagerException(BrariVan.Framework.ErrorHandling.ErrorCode.ComponentInitializationError, errMessage);
                 }
 
@@ -221,7 +221,7 @@ namespace BrariVan.Tool.RemotingServicesManager
                 IRemoteServer rs = (IRemoteServer)obj;
                 if (rs == null)
                 {
-                    errMessage = String.Format("Could not create instance of service {0} of type: {1}", this.ServiceName, runningInClassName);
+                    errMessage = String.Format("Could not create instance of service {0} of type: {1}", this.ServiceName, serviceClassName);
                     throw new RemotingServicesManagerException(BrariVan.Framework.ErrorHandling.ErrorCode.ComponentInitializationError, errMessage);
                 }
 
@@ -234,7 +234,7 @@ namespace BrariVan.Tool.RemotingServicesManager
                 // configuration log.
                 while (true)
                 {
-                    Exception exceptionToBeThrown = null;
+                    Exception connectivityException = null;
                     try
                     {
                         ServiceStatus databaseAvailability = DatabaseServiceManager.GetDatabaseServiceStatus();
@@ -246,12 +246,12 @@ namespace BrariVan.Tool.RemotingServicesManager
                     }
                     catch (Exception exLoop)
                     {
-                        exceptionToBeThrown = exLoop;
+                        connectivityException = exLoop;
                     }
 
                     // Runs both when the status was not Available, with a null exception, and when
                     // the check threw.
-                    ConfigurationLog.Error(exceptionToBeThrown, string.Format("Service Management could not establish connection with database: {0}. Attempting again...", DatabaseServiceManager.DatabaseLocalDefaultConnectionInfo));
+                    ConfigurationLog.Error(connectivityException, string.Format("Service Management could not establish connection with database: {0}. Attempting again...", DatabaseServiceManager.DatabaseLocalDefaultConnectionInfo));
                     if (isErrorAlreadyReported == false)
                     {
                         ConfigurationLog.WindowsEventErrorForce("BrariVan! Service Management could not establish connection with database: " + DatabaseServiceManager.DatabaseLocalDefaultConnectionInfo);
@@ -336,11 +336,11 @@ namespace BrariVan.Tool.RemotingServicesManager
                 // Locked so the worker cannot add or start a service while they are stopped.
                 lock (RemotedServices)
                 {
-                    foreach (string ctype in RemotedServices.Keys)
+                    foreach (string remotedServiceName in RemotedServices.Keys)
                     {
                         try
                         {
-                            IRemoteServer rs = RemotedServices[ctype];
+                            IRemoteServer rs = RemotedServices[remotedServiceName];
                             if (rs != null)
                             {
                                 rs.Stop();
@@ -348,7 +348,7 @@ namespace BrariVan.Tool.RemotingServicesManager
                         }
                         catch (System.Exception x)
                         {
-                            ConfigurationLog.Error(new RemotingServicesManagerException(x, RemotingServicesManagerErrorCode.StoppingRemotedServicesThreadError, string.Format("Threading error stopping {0} Windows Service", ctype)));
+                            ConfigurationLog.Error(new RemotingServicesManagerException(x, RemotingServicesManagerErrorCode.StoppingRemotedServicesThreadError, string.Format("Threading error stopping {0} Windows Service", remotedServiceName)));
                             // Kept as the exit code: a component that fails to stop is reported.
                             ExitCode = Failure;
                         }
@@ -399,7 +399,7 @@ namespace BrariVan.Tool.RemotingServicesManager
 
         #region Private Fields
 
-        private RemotedServicesDictionary _managedServices = new RemotedServicesDictionary();
+        private RemotedServicesDictionary _remotedServices = new RemotedServicesDictionary();
         private System.Threading.Thread _serviceThread;
         private System.ComponentModel.IContainer components;
 
