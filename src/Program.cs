@@ -74,16 +74,14 @@ namespace BrariVan.Tool.RemotingServicesManager
 
         private static void ThreadException_Handler(object sender, System.Threading.ThreadExceptionEventArgs args)
         {
-            Exception x = args.Exception;
-            ConfigurationLog.Error(x,"Thread error handler caught exception.");
+            ConfigurationLog.Error(args.Exception, "Thread error handler caught exception.");
 
         }
         private static void UnhandledException_Handler(object sender, UnhandledExceptionEventArgs args)
         {
             // The handlers only log. An unhandled exception on a worker thread still ends the
             // process.
-            Exception x =(Exception) args.ExceptionObject;
-            ConfigurationLog.Error(x, "Thread error handler caught exception.");
+            ConfigurationLog.Error((Exception)args.ExceptionObject, "Thread error handler caught exception.");
 
         }
     }

@@ -215,10 +215,9 @@ namespace BrariVan.Tool.RemotingServicesManager
                 _serviceStatus.currentState = (int)State.SERVICE_RUNNING; // 4
                 SetServiceStatus(handle, ref _serviceStatus);
                 
-                object obj = Activator.CreateInstance(t);
                 // A type that does not implement IRemoteServer throws InvalidCastException here
                 // instead of producing null.
-                IRemoteServer rs = (IRemoteServer)obj;
+                IRemoteServer rs = (IRemoteServer)Activator.CreateInstance(t);
                 if (rs == null)
                 {
                     errMessage = String.Format("Could not create instance of service {0} of type: {1}", this.ServiceName, serviceClassName);

@@ -21,8 +21,7 @@ namespace BrariVan.Tool.RemotingServicesManager
         /// </summary>
         public object Create(object parent, object configContext, XmlNode section)
         {
-            RemotingServicesManagerConfiguration rsmConfig = new RemotingServicesManagerConfiguration(section);
-            return rsmConfig;
+            return new RemotingServicesManagerConfiguration(section);
         }
         #endregion
 
