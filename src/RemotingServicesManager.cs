@@ -130,7 +130,7 @@ namespace BrariVan.Tool.RemotingServicesManager
             RequestAdditionalTime(AdditionalTimeRequestMillis);
 
             IntPtr handle = this.ServiceHandle;
-            _serviceStatus.currentState = (int)State.SERVICE_START_PENDING; // 2
+            _serviceStatus.currentState = (int)State.SERVICE_START_PENDING;
             SetServiceStatus(handle, ref _serviceStatus);
 
             if (args != null && args.Length > 0)
@@ -154,7 +154,7 @@ namespace BrariVan.Tool.RemotingServicesManager
                 ServiceThread.Start();
             }
                         
-            _serviceStatus.currentState = (int)State.SERVICE_RUNNING; // 4
+            _serviceStatus.currentState = (int)State.SERVICE_RUNNING;
             SetServiceStatus(handle, ref _serviceStatus);
 
 
@@ -168,7 +168,7 @@ namespace BrariVan.Tool.RemotingServicesManager
         public void Run()
         {
             IntPtr handle = this.ServiceHandle;
-            _serviceStatus.currentState = (int)State.SERVICE_RUNNING; // 4
+            _serviceStatus.currentState = (int)State.SERVICE_RUNNING;
             SetServiceStatus(handle, ref _serviceStatus);
 
             string errMessage = string.Empty;
@@ -196,7 +196,7 @@ namespace BrariVan.Tool.RemotingServicesManager
                     }
                 }
                 
-                _serviceStatus.currentState = (int)State.SERVICE_RUNNING; // 4
+                _serviceStatus.currentState = (int)State.SERVICE_RUNNING;
                 SetServiceStatus(handle, ref _serviceStatus);
 
                 RampComponentConfiguration.RemoteServiceName = this.ServiceName;
@@ -212,7 +212,7 @@ namespace BrariVan.Tool.RemotingServicesManager
                     throw new RemotingServicesManagerException(BrariVan.Framework.ErrorHandling.ErrorCode.ComponentInitializationError, errMessage);
                 }
 
-                _serviceStatus.currentState = (int)State.SERVICE_RUNNING; // 4
+                _serviceStatus.currentState = (int)State.SERVICE_RUNNING;
                 SetServiceStatus(handle, ref _serviceStatus);
                 
                 // A type that does not implement IRemoteServer throws InvalidCastException here
@@ -224,7 +224,7 @@ namespace BrariVan.Tool.RemotingServicesManager
                     throw new RemotingServicesManagerException(BrariVan.Framework.ErrorHandling.ErrorCode.ComponentInitializationError, errMessage);
                 }
 
-                _serviceStatus.currentState = (int)State.SERVICE_RUNNING; // 4
+                _serviceStatus.currentState = (int)State.SERVICE_RUNNING;
                 SetServiceStatus(handle, ref _serviceStatus);
 
                 bool isErrorAlreadyReported = false;
@@ -259,11 +259,11 @@ namespace BrariVan.Tool.RemotingServicesManager
                     }
 
                     Thread.Sleep(DatabaseConnectivityWaitMillis);
-                    _serviceStatus.currentState = (int)State.SERVICE_RUNNING; // 4
+                    _serviceStatus.currentState = (int)State.SERVICE_RUNNING;
                     SetServiceStatus(handle, ref _serviceStatus);
                 }
 
-                _serviceStatus.currentState = (int)State.SERVICE_RUNNING; // 4
+                _serviceStatus.currentState = (int)State.SERVICE_RUNNING;
                 SetServiceStatus(handle, ref _serviceStatus);
 
                 // Replaces any entry from an earlier start under the same name so Add cannot throw
@@ -281,7 +281,7 @@ namespace BrariVan.Tool.RemotingServicesManager
                     rs.Start();
                 }
 
-                _serviceStatus.currentState = (int)State.SERVICE_RUNNING; // 4
+                _serviceStatus.currentState = (int)State.SERVICE_RUNNING;
                 SetServiceStatus(handle, ref _serviceStatus);
             }
             catch (ThreadAbortException)

@@ -9,7 +9,7 @@ namespace BrariVan.Tool.RemotingServicesManager
     #endregion
 
     /// <summary>
-    /// Holds <brarivan!:remotedServicesManager... /> section resources.
+    /// Holds &lt;brarivan!:remotingServicesManager... /&gt; section resources.
     /// </summary>
     public class RemotingServicesManagerConfiguration
     {
